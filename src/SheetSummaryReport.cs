@@ -5,7 +5,6 @@ using System.Xml;
 using ATSIICore.Jobs;
 using ATSIICore.JobList;
 using ATSIICore;
-using ATSIICore.Exceptions;
 using ATSIICore.Reporting.UI;
 using ATSIICore.SheetReport;
 using ATSIICore.Sheets;

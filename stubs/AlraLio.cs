@@ -1,0 +1,169 @@
+// Stand-in for the host application's libraries (AlraLio.*): only what the report calls.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+
+using AlraLio.Utility.Application;
+using ATSIICore.UTIL;
+
+namespace AlraLio.Utility.Application
+{
+    public enum EApplicationType { ATSII, Belrero }
+}
+
+namespace AlraLio.Utility
+{
+    public interface IConfigurationSettings
+    {
+        bool IsDensityOnly();
+    }
+
+    public class ConfigurationSettingsFactory : IConfigurationSettings
+    {
+        private bool m_bDensityOnly;
+
+        public static IConfigurationSettings GetConfigurationSettings(EApplicationType appType)
+        {
+            ConfigurationSettingsFactory settings = new ConfigurationSettingsFactory();
+            settings.m_bDensityOnly = XmlConvert.ToBoolean(ATSIIAppsHelper.GetSqlConnection().DocumentElement.GetAttribute("DensityOnly"));
+            return settings;
+        }
+
+        public bool IsDensityOnly()
+        {
+            return m_bDensityOnly;
+        }
+    }
+}
+
+namespace AlraLio.Utility.Collections
+{
+    public class Set : HashSet<object>
+    {
+    }
+}
+
+namespace AlraLio.Utility.IniFile
+{
+    public class FileLocationHelper
+    {
+        internal readonly string m_strDirectory;
+
+        public FileLocationHelper(bool bIsBelrero, EApplicationType appType, bool bDensityOnly)
+        {
+            m_strDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                                          (bIsBelrero ? "Belrero" : appType.ToString()) + (bDensityOnly ? "DensityOnly" : ""));
+        }
+    }
+
+    public class INIFileFactory
+    {
+        private readonly FileLocationHelper m_fileLocationHelper;
+
+        public INIFileFactory(FileLocationHelper fileLocationHelper)
+        {
+            m_fileLocationHelper = fileLocationHelper;
+        }
+
+        public string GetDefaultFileWriterDirectory()
+        {
+            return Directory.CreateDirectory(m_fileLocationHelper.m_strDirectory).FullName;
+        }
+
+        public INIFile CreateINIFile(string strName)
+        {
+            return new INIFile(Path.Combine(GetDefaultFileWriterDirectory(), strName));
+        }
+    }
+
+    // key=value lines; a flag is on unless its value is 0
+    public class INIFile
+    {
+        private readonly string m_strPath;
+
+        public INIFile(string strPath)
+        {
+            m_strPath = strPath;
+        }
+
+        public bool Read(string strKey, bool bDefault)
+        {
+            foreach (string strLine in ReadLines())
+            {
+                if (strLine.StartsWith(strKey + "="))
+                {
+                    return strLine.Substring(strKey.Length + 1).Trim() != "0";
+                }
+            }
+            return bDefault;
+        }
+
+        public void Write(string strKey, bool bValue)
+        {
+            List<string> lines = ReadLines();
+            lines.RemoveAll(strLine => strLine.StartsWith(strKey + "="));
+            lines.Add(strKey + "=" + (bValue ? "1" : "0"));
+            File.WriteAllLines(m_strPath, lines);
+        }
+
+        private List<string> ReadLines()
+        {
+            return File.Exists(m_strPath) ? new List<string>(File.ReadAllLines(m_strPath)) : new List<string>();
+        }
+    }
+
+    public class ATS2IniFile : INIFile
+    {
+        public ATS2IniFile(INIFileFactory iniFileFactory)
+            : base(Path.Combine(iniFileFactory.GetDefaultFileWriterDirectory(), "ATS2.ini"))
+        {
+        }
+    }
+}
+
+namespace AlraLio.Localization
+{
+    public interface IResourceBundle
+    {
+        string GetString(string strKey);
+    }
+}
+
+namespace AlraLio.UI
+{
+    public class BelreroApplicationLevel
+    {
+    }
+
+    public class AUIUtility
+    {
+        private readonly EApplicationType m_appType;
+
+        public AUIUtility(BelreroApplicationLevel level, EApplicationType appType)
+        {
+            m_appType = appType;
+        }
+
+        public bool IsBelreroApplication()
+        {
+            return m_appType == EApplicationType.Belrero;
+        }
+    }
+}
+
+namespace AlraLio.Utility.Reporting
+{
+    // The renderer's stand-in: it renders nothing, the XML file is the report.
+    public class ReportGenerator
+    {
+        public ReportGenerator(string strName)
+        {
+        }
+
+        public string Render(string strXmlFile, string strLayoutFile)
+        {
+            return strXmlFile;
+        }
+    }
+}
