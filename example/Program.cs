@@ -1,6 +1,5 @@
 using System;
 
-// The host's part: it lists the report by its name and starts it.
 static class Program
 {
     [STAThread]

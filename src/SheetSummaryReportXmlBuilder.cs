@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
@@ -8,8 +7,7 @@ using ATSIICore.SheetReport;
 namespace SheetSummaryReport
 {
     /// <summary>
-    /// Summarises the sheet data: one Attribute element per measured attribute with its count,
-    /// minimum, maximum and average, under a root naming the project, job, sheet, side and mode.
+    /// Per attribute its count, minimum, maximum and average, under the project, job, sheet, side and mode.
     /// </summary>
     public class SheetSummaryReportXmlBuilder : ISheetReportXmlBuilder
     {
@@ -25,13 +23,13 @@ namespace SheetSummaryReport
             }
             xmlDocument.AppendChild(root);
 
-            foreach (IGrouping<string, XmlElement> measurements in sheetData.DocumentElement.SelectNodes("Measurement").Cast<XmlElement>()
-                                                                            .GroupBy(measurement => measurement.GetAttribute("Attribute")))
+            foreach (IGrouping<string, XmlElement> measurements in sheetData.DocumentElement.SelectNodes("Measurement")
+                .Cast<XmlElement>().GroupBy(measurement => measurement.GetAttribute("Attribute")))
             {
-                List<decimal> values = measurements.Select(measurement => XmlConvert.ToDecimal(measurement.GetAttribute("Value"))).ToList();
+                decimal[] values = measurements.Select(measurement => XmlConvert.ToDecimal(measurement.GetAttribute("Value"))).ToArray();
                 XmlElement attribute = xmlDocument.CreateElement("Attribute");
                 attribute.SetAttribute("Name", measurements.Key);
-                attribute.SetAttribute("Count", XmlConvert.ToString(values.Count));
+                attribute.SetAttribute("Count", XmlConvert.ToString(values.Length));
                 attribute.SetAttribute("Minimum", XmlConvert.ToString(values.Min()));
                 attribute.SetAttribute("Maximum", XmlConvert.ToString(values.Max()));
                 attribute.SetAttribute("Average", XmlConvert.ToString(Math.Round(values.Average(), 3)));

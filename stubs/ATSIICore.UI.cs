@@ -1,4 +1,4 @@
-// Stand-in for the host application's libraries (ATSIICore UI, GenericGUI): only what the report calls.
+// Stand-in for the host application's libraries (ATSIICore.UI, GenericGUI).
 using System;
 using System.Windows.Forms;
 
@@ -30,13 +30,14 @@ namespace ATSIICore.UI
             MessageBox.Show(strMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        // Puts the controls one under the other, the first on top.
+        // The controls one under the other, the first on top.
         internal static void Lay(Form form, params Control[] controls)
         {
-            for (int i = controls.Length - 1; i >= 0; i--)
+            foreach (Control control in controls)
             {
-                controls[i].Dock = DockStyle.Top;
-                form.Controls.Add(controls[i]);
+                control.Dock = DockStyle.Top;
+                form.Controls.Add(control);
+                control.BringToFront();
             }
         }
     }
@@ -55,7 +56,7 @@ namespace ATSIICore.UI
 
         public void PopupErrorMessageBox(Exception e)
         {
-            MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            PopupErrorMessageBox(e.Message, e);
         }
 
         public void PopupMessageBoxWithTitle(string strText, string strTitle)
@@ -67,33 +68,16 @@ namespace ATSIICore.UI
     public class FrmJobChooserView : Form
     {
         public event Action<string> ProjectSelected;
-        public event Action<string> JobSelected;
 
-        private readonly ComboBox m_cboProjects = new ComboBox();
-        private readonly ListBox m_lstJobs = new ListBox();
+        internal readonly ComboBox m_cboProjects = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        internal readonly ListBox m_lstJobs = new ListBox();
+        internal readonly Button m_btnOk = new Button { Text = "OK" };
 
         public FrmJobChooserView()
         {
             Text = "Choose a Job";
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            m_cboProjects.DropDownStyle = ComboBoxStyle.DropDownList;
             m_cboProjects.SelectedIndexChanged += delegate { ProjectSelected((string)m_cboProjects.SelectedItem); };
-            btnOk.Click += delegate { JobSelected((string)m_lstJobs.SelectedItem); };
-            Shower.Lay(this, m_cboProjects, m_lstJobs, btnOk);
-        }
-
-        internal void SetProjects(string[] projectNames)
-        {
-            m_cboProjects.Items.AddRange(projectNames);
-            m_cboProjects.SelectedIndex = 0;
-        }
-
-        internal void SetJobs(string[] jobNames)
-        {
-            m_lstJobs.Items.Clear();
-            m_lstJobs.Items.AddRange(jobNames);
-            m_lstJobs.SelectedIndex = 0;
+            Shower.Lay(this, m_cboProjects, m_lstJobs, m_btnOk);
         }
     }
 
@@ -101,30 +85,26 @@ namespace ATSIICore.UI
     {
         public event Action<string> eJobSelectedDelegate;
 
-        private readonly FrmJobChooserView m_view;
-        private readonly ModelJobChooser m_model;
-        private string m_strProject;
-
-        // The projects are filled when the view loads, after every ProjectSelected listener is attached.
+        // The projects are filled when the view loads, so every ProjectSelected listener hears the first.
         public ControllerJobChooser(FrmJobChooserView view, ModelJobChooser model, Shower shower)
         {
-            m_view = view;
-            m_model = model;
-            view.Load += delegate { view.SetProjects(model.JobList.GetProjectNames()); };
-            view.ProjectSelected += OnProjectSelected;
-            view.JobSelected += OnJobSelected;
-        }
-
-        private void OnProjectSelected(string strProject)
-        {
-            m_strProject = strProject;
-            m_view.SetJobs(m_model.JobList.GetJobNames(strProject));
-        }
-
-        private void OnJobSelected(string strJob)
-        {
-            m_model.JobID = m_model.JobList.GetJobID(m_strProject, strJob);
-            eJobSelectedDelegate(strJob);
+            view.Load += delegate
+            {
+                view.m_cboProjects.Items.AddRange(model.JobList.GetProjectNames());
+                view.m_cboProjects.SelectedIndex = 0;
+            };
+            view.ProjectSelected += delegate(string strProject)
+            {
+                view.m_lstJobs.Items.Clear();
+                view.m_lstJobs.Items.AddRange(model.JobList.GetJobNames(strProject));
+                view.m_lstJobs.SelectedIndex = 0;
+            };
+            view.m_btnOk.Click += delegate
+            {
+                string strJob = (string)view.m_lstJobs.SelectedItem;
+                model.JobID = model.JobList.GetJobID((string)view.m_cboProjects.SelectedItem, strJob);
+                eJobSelectedDelegate(strJob);
+            };
         }
     }
 }
@@ -133,21 +113,15 @@ namespace ATSIICore.SheetReport.SheetReportOptions
 {
     public class FrmSheetReportOptions : Form, ISheetReportOptionsView, IShowDialog
     {
-        internal readonly ComboBox m_cboSheet = new ComboBox();
-        internal readonly CheckBox m_chkTop = new CheckBox();
-        internal readonly CheckBox m_chkActual = new CheckBox();
-        internal readonly CheckBox m_chkOpenFileInBrowser = new CheckBox();
-        internal readonly Button m_btnOk = new Button();
+        internal readonly ComboBox m_cboSheet = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        internal readonly CheckBox m_chkTop = new CheckBox { Text = "Top", Checked = true };
+        internal readonly CheckBox m_chkActual = new CheckBox { Text = "Actual" };
+        internal readonly CheckBox m_chkOpenFileInBrowser = new CheckBox { Text = "Open in browser" };
+        internal readonly Button m_btnOk = new Button { Text = "OK" };
 
         public FrmSheetReportOptions(bool bIsMultiSheet)
         {
             Text = "Sheet Report Options";
-            m_cboSheet.DropDownStyle = ComboBoxStyle.DropDownList;
-            m_chkTop.Text = "Top";
-            m_chkTop.Checked = true;
-            m_chkActual.Text = "Actual";
-            m_chkOpenFileInBrowser.Text = "Open in browser";
-            m_btnOk.Text = "OK";
             ATSIICore.UI.Shower.Lay(this, m_cboSheet, m_chkTop, m_chkActual, m_chkOpenFileInBrowser, m_btnOk);
         }
 
@@ -180,14 +154,10 @@ namespace ATSIICore.SheetReport.SheetReportOptions
             };
         }
 
-        // A job with no OK sheet has nothing to select and fails here.
         public void ReInit(int nJobID, bool bIsPerfecting)
         {
             m_view.m_cboSheet.Items.Clear();
-            foreach (int nSheet in m_model.GetOKSheetNumbers(nJobID))
-            {
-                m_view.m_cboSheet.Items.Add(nSheet);
-            }
+            m_view.m_cboSheet.Items.AddRange(m_model.GetOKSheetNumbers(nJobID).ConvertAll(nSheet => (object)nSheet).ToArray());
             m_view.m_cboSheet.SelectedIndex = 0;
             m_view.m_chkTop.Enabled = bIsPerfecting;
             m_view.m_chkActual.Checked = m_model.ActualMode;

@@ -1,4 +1,4 @@
-// Stand-in for the host application's libraries (ATSIICore.*, Report): only what the report calls.
+// Stand-in for the host application's libraries (ATSIICore, Report).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,6 +7,7 @@ using System.Linq;
 using System.Xml;
 
 using AlraLio.Localization;
+using AlraLio.Utility.Application;
 using AlraLio.Utility.Collections;
 using AlraLio.Utility.IniFile;
 using AlraLio.Utility.Reporting;
@@ -22,13 +23,9 @@ namespace ATSIICore
 {
     public class ApplicationTypeModel
     {
-        public AlraLio.Utility.Application.EApplicationType ApplicationType
-        {
-            get { return AlraLio.Utility.Application.EApplicationType.ATSII; }
-        }
+        public EApplicationType ApplicationType { get { return EApplicationType.ATSII; } }
     }
 
-    // The keys are the English texts.
     public class ResourceBundleATSIICore : IResourceBundle
     {
         public string GetString(string strKey)
@@ -53,7 +50,6 @@ namespace ATSIICore.UTIL
 {
     public class ATSIIAppsHelper
     {
-        // The database: ATSII.xml beside the program, read afresh on each call.
         public static XmlDocument GetSqlConnection()
         {
             XmlDocument database = new XmlDocument();
@@ -95,7 +91,7 @@ namespace ATSIICore.JobList
         private static IEnumerable<XmlElement> Jobs(string strProject)
         {
             return ATSIIAppsHelper.GetSqlConnection().SelectNodes("/ATSII/Job").Cast<XmlElement>()
-                                  .Where(job => strProject == null || job.GetAttribute("Project") == strProject);
+                .Where(job => strProject == null || job.GetAttribute("Project") == strProject);
         }
 
         public string[] GetProjectNames()
@@ -167,7 +163,7 @@ namespace ATSIICore.Jobs
         }
     }
 
-    // A plain stand-in for the host's job lock: it shows the wait cursor while the job is held.
+    // A plain stand-in for the host's job lock: only the wait cursor.
     public class JobLocker : IJobLocker
     {
         private readonly ShowerWaitDialog m_shower;
@@ -195,8 +191,8 @@ namespace ATSIICore.Sheets
     {
         public List<int> GetOKSheetNumbers(int nJobID)
         {
-            return ATSIIAppsHelper.GetJob(nJobID).SelectNodes("Sheet[@OK='true']").Cast<XmlElement>()
-                                  .Select(sheet => int.Parse(sheet.GetAttribute("Number"))).ToList();
+            return ATSIIAppsHelper.GetJob(nJobID).SelectNodes("Sheet[@OK='true']/@Number").Cast<XmlNode>()
+                .Select(number => XmlConvert.ToInt32(number.Value)).ToList();
         }
     }
 
@@ -222,27 +218,22 @@ namespace ATSIICore.Report.Data
             m_resourceBundle = resourceBundle;
         }
 
-        // Actual mode gives the measured values, else their deviation from target.
         public XmlDocument Generate(int nJobID, bool bIsFront, int nSheet, Set setAttributes, bool bActualMode)
         {
             XmlDocument report = new XmlDocument();
-            XmlElement root = report.CreateElement("SheetReport");
+            XmlElement root = (XmlElement)report.AppendChild(report.CreateElement("SheetReport"));
             root.SetAttribute("Sheet", XmlConvert.ToString(nSheet));
             root.SetAttribute("Side", m_resourceBundle.GetString(bIsFront ? "Top" : "Bottom"));
             root.SetAttribute("Mode", m_resourceBundle.GetString(bActualMode ? "Actual" : "Deviation"));
-            report.AppendChild(root);
-
-            string strPath = "/ATSII/Job[@ID=" + nJobID + "]/Sheet[@Number=" + nSheet + "]/Measurement[@Front='" + XmlConvert.ToString(bIsFront) + "']";
-            foreach (XmlElement measurement in m_database.SelectNodes(strPath))
+            foreach (XmlElement stored in m_database.SelectNodes("/ATSII/Job[@ID=" + nJobID + "]/Sheet[@Number=" + nSheet
+                + "]/Measurement[@Front='" + XmlConvert.ToString(bIsFront) + "']"))
             {
-                string strAttribute = measurement.GetAttribute("Attribute");
-                if (setAttributes.Contains(Enum.Parse(typeof(EAttributeType), strAttribute)))
+                if (setAttributes.Contains(Enum.Parse(typeof(EAttributeType), stored.GetAttribute("Attribute"))))
                 {
-                    decimal value = XmlConvert.ToDecimal(measurement.GetAttribute("Value"));
-                    XmlElement element = report.CreateElement("Measurement");
-                    element.SetAttribute("Attribute", strAttribute);
-                    element.SetAttribute("Value", XmlConvert.ToString(bActualMode ? value : value - XmlConvert.ToDecimal(measurement.GetAttribute("Target"))));
-                    root.AppendChild(element);
+                    XmlElement measurement = (XmlElement)root.AppendChild(report.CreateElement("Measurement"));
+                    measurement.SetAttribute("Attribute", stored.GetAttribute("Attribute"));
+                    measurement.SetAttribute("Value", XmlConvert.ToString(XmlConvert.ToDecimal(stored.GetAttribute("Value"))
+                        - (bActualMode ? 0 : XmlConvert.ToDecimal(stored.GetAttribute("Target")))));
                 }
             }
             return report;
@@ -296,8 +287,7 @@ namespace ATSIICore.Report
             DisplayPopUp();
         }
 
-        // Opens a report generated since the last launch, once; Mono cannot open a document
-        // through Process.Start(file), so xdg-open does.
+        // A report generated since the last launch is opened once, by xdg-open: Mono opens no document itself.
         protected void LaunchReport()
         {
             if (m_strReportFilename != null && GetOpenFileInBrowserFromIniFile())
@@ -347,7 +337,7 @@ namespace ATSIICore.SheetReport
         private readonly IResourceBundle m_resourceBundle;
 
         public SheetReportGenerator(ReportGenerator reportGenerator, IJobDataSource jobDataSource, IJobLocker jobLocker,
-                                    ISheetReportXmlBuilder xmlBuilder, IResourceBundle resourceBundle)
+            ISheetReportXmlBuilder xmlBuilder, IResourceBundle resourceBundle)
         {
             m_reportGenerator = reportGenerator;
             m_jobLocker = jobLocker;
@@ -357,24 +347,20 @@ namespace ATSIICore.SheetReport
 
         public string ReportFileName { get; private set; }
 
-        // A job that is not perfecting is reported on its front.
         public void Generate(int nJobID, string strJobName, string strProjectName, int nSheet, bool bIsPerfecting, bool bIsFront,
-                             bool bActualMode, Dictionary<EAttributeType, bool> attributeToSelectedMap, string strLayoutFile,
-                             string strFileName, ShowerWaitDialog shower, bool bLock)
+            bool bActualMode, Dictionary<EAttributeType, bool> attributeToSelectedMap, string strLayoutFile, string strFileName,
+            ShowerWaitDialog shower, bool bLock)
         {
             Set setAttributes = new Set();
-            foreach (KeyValuePair<EAttributeType, bool> pair in attributeToSelectedMap.Where(pair => pair.Value))
-            {
-                setAttributes.Add(pair.Key);
-            }
+            setAttributes.UnionWith(attributeToSelectedMap.Where(pair => pair.Value).Select(pair => (object)pair.Key));
             if (bLock)
             {
                 m_jobLocker.Lock();
             }
             try
             {
-                DBSheetReportDataSource dataSource = new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), new RetargetContext(), m_resourceBundle);
-                XmlDocument sheetData = dataSource.Generate(nJobID, bIsFront || !bIsPerfecting, nSheet, setAttributes, bActualMode);
+                XmlDocument sheetData = new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), new RetargetContext(), m_resourceBundle)
+                    .Generate(nJobID, bIsFront || !bIsPerfecting, nSheet, setAttributes, bActualMode);
                 m_xmlBuilder.Build(strJobName, strProjectName, sheetData).Save(strFileName);
                 ReportFileName = m_reportGenerator.Render(strFileName, strLayoutFile);
             }
@@ -429,17 +415,11 @@ namespace Report
     {
         public static bool DensityOnlyView { get; set; }
 
-        // Each attribute is on unless LocalMachine.ini says Name=0; the density-only view keeps density alone.
         public static Dictionary<EAttributeType, bool> GetReportAttributeTypesFromLocalMachineConfiguration()
         {
             INIFile localMachine = new INIFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LocalMachine.ini"));
-            Dictionary<EAttributeType, bool> attributeToSelectedMap = new Dictionary<EAttributeType, bool>();
-            foreach (EAttributeType attributeType in Enum.GetValues(typeof(EAttributeType)))
-            {
-                attributeToSelectedMap[attributeType] = localMachine.Read(attributeType.ToString(), true)
-                                                        && (!DensityOnlyView || attributeType == EAttributeType.Density);
-            }
-            return attributeToSelectedMap;
+            return Enum.GetValues(typeof(EAttributeType)).Cast<EAttributeType>().ToDictionary(attributeType => attributeType,
+                attributeType => localMachine.Read(attributeType.ToString(), true) && (!DensityOnlyView || attributeType == EAttributeType.Density));
         }
     }
 }

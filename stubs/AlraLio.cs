@@ -1,11 +1,11 @@
-// Stand-in for the host application's libraries (AlraLio.*): only what the report calls.
+// Stand-in for the host application's libraries (AlraLio).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 using AlraLio.Utility.Application;
-using ATSIICore.UTIL;
 
 namespace AlraLio.Utility.Application
 {
@@ -21,18 +21,14 @@ namespace AlraLio.Utility
 
     public class ConfigurationSettingsFactory : IConfigurationSettings
     {
-        private bool m_bDensityOnly;
-
         public static IConfigurationSettings GetConfigurationSettings(EApplicationType appType)
         {
-            ConfigurationSettingsFactory settings = new ConfigurationSettingsFactory();
-            settings.m_bDensityOnly = XmlConvert.ToBoolean(ATSIIAppsHelper.GetSqlConnection().DocumentElement.GetAttribute("DensityOnly"));
-            return settings;
+            return new ConfigurationSettingsFactory();
         }
 
         public bool IsDensityOnly()
         {
-            return m_bDensityOnly;
+            return XmlConvert.ToBoolean(ATSIICore.UTIL.ATSIIAppsHelper.GetSqlConnection().DocumentElement.GetAttribute("DensityOnly"));
         }
     }
 }
@@ -53,7 +49,7 @@ namespace AlraLio.Utility.IniFile
         public FileLocationHelper(bool bIsBelrero, EApplicationType appType, bool bDensityOnly)
         {
             m_strDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                                          (bIsBelrero ? "Belrero" : appType.ToString()) + (bDensityOnly ? "DensityOnly" : ""));
+                (bIsBelrero ? "Belrero" : appType.ToString()) + (bDensityOnly ? "DensityOnly" : ""));
         }
     }
 
@@ -77,7 +73,6 @@ namespace AlraLio.Utility.IniFile
         }
     }
 
-    // key=value lines; a flag is on unless its value is 0
     public class INIFile
     {
         private readonly string m_strPath;
@@ -89,27 +84,19 @@ namespace AlraLio.Utility.IniFile
 
         public bool Read(string strKey, bool bDefault)
         {
-            foreach (string strLine in ReadLines())
-            {
-                if (strLine.StartsWith(strKey + "="))
-                {
-                    return strLine.Substring(strKey.Length + 1).Trim() != "0";
-                }
-            }
-            return bDefault;
+            string strLine = ReadLines().LastOrDefault(line => line.StartsWith(strKey + "="));
+            return strLine == null ? bDefault : strLine != strKey + "=0";
         }
 
         public void Write(string strKey, bool bValue)
         {
-            List<string> lines = ReadLines();
-            lines.RemoveAll(strLine => strLine.StartsWith(strKey + "="));
-            lines.Add(strKey + "=" + (bValue ? "1" : "0"));
-            File.WriteAllLines(m_strPath, lines);
+            File.WriteAllLines(m_strPath, ReadLines().Where(line => !line.StartsWith(strKey + "="))
+                .Concat(new[] { strKey + (bValue ? "=1" : "=0") }));
         }
 
-        private List<string> ReadLines()
+        private string[] ReadLines()
         {
-            return File.Exists(m_strPath) ? new List<string>(File.ReadAllLines(m_strPath)) : new List<string>();
+            return File.Exists(m_strPath) ? File.ReadAllLines(m_strPath) : new string[0];
         }
     }
 

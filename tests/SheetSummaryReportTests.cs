@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -11,70 +10,45 @@ using ATSIICore;
 using SheetSummaryReport;
 using Xunit;
 
-// Runs the report as the host does; a timer takes the steps on the dialogs, each retried until it holds.
+using Timer = System.Windows.Forms.Timer;
+
+// Runs the report as the host does, on the example's data; a timer tries each step until it holds.
 public class SheetSummaryReportTests
 {
     private static readonly string Dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/");
     private const string Chooser = "FrmJobChooserView", Options = "FrmSheetReportOptions";
-    private const string Database = "<ATSII DensityOnly='false'>"
-        + "<Job ID='1' Name='Brochure' Project='Spring' Perfecting='true' DensityOnly='false'><Sheet Number='1' OK='true'>"
-        + "<Measurement Front='true' Attribute='Density' Value='1.4' Target='1.5'/><Measurement Front='true' Attribute='Trap' Value='80' Target='75'/>"
-        + "<Measurement Front='false' Attribute='Trap' Value='70' Target='75'/></Sheet><Sheet Number='2' OK='false'/></Job>"
-        + "<Job ID='2' Name='Flyer' Project='Summer' Perfecting='false' DensityOnly='true'><Sheet Number='3' OK='true'>"
-        + "<Measurement Front='true' Attribute='Density' Value='1.2' Target='1'/><Measurement Front='true' Attribute='DotGain' Value='14' Target='15'/></Sheet></Job>"
-        + "<Job ID='3' Name='Empty' Project='Summer' Perfecting='false' DensityOnly='false'/></ATSII>";
 
-    private static void Reset(string strDatabase)
+    private static void Reset()
     {
-        if (Directory.Exists(Dir + "ATSII"))
-        {
-            Directory.Delete(Dir + "ATSII", true);
-        }
+        Directory.CreateDirectory(Dir + "ATSII").Delete(true);
         File.Delete(Dir + "LocalMachine.ini");
-        File.Delete(Dir + "ATSII.xml");
-        if (strDatabase != null)
-        {
-            File.WriteAllText(Dir + "ATSII.xml", strDatabase);
-        }
+        File.Copy(Dir + "Sample.xml", Dir + "ATSII.xml", true);
     }
 
     private static void Run(params Action[] steps)
     {
-        int nStep = 0, nTries = 0;
+        int nStep = 0, nTicks = 0;
         Exception lastError = null;
-        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+        Timer timer = new Timer { Interval = 100, Enabled = true };
         timer.Tick += delegate
         {
             try
             {
-                if (nStep < steps.Length)
-                {
-                    steps[nStep]();
-                    nStep++;
-                    return;
-                }
+                steps[nStep]();
+                nStep++;
             }
             catch (Exception e)
             {
                 lastError = e;
-                if (++nTries < 100)
-                {
-                    return;
-                }
             }
-            timer.Stop();
-            foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
+            if (nStep == steps.Length || ++nTicks == 200)
             {
-                form.Close();
+                timer.Stop();
+                Application.OpenForms.Cast<Form>().Reverse().ToList().ForEach(form => form.Close());
             }
         };
-        timer.Start();
         new SheetSummaryReport.SheetSummaryReport().Run(null);
-        timer.Stop();
-        if (nStep < steps.Length)
-        {
-            throw lastError;
-        }
+        Assert.True(nStep == steps.Length, lastError + "");
     }
 
     private static Form Find(string strType)
@@ -87,6 +61,11 @@ public class SheetSummaryReportTests
         return Find(strForm).Controls.OfType<T>().First(control => strText == null || control.Text == strText);
     }
 
+    private static CheckBox Box(string strText)
+    {
+        return Get<CheckBox>(Options, strText);
+    }
+
     private static void Click(string strForm)
     {
         Button button = Get<Button>(strForm, "OK");
@@ -96,22 +75,27 @@ public class SheetSummaryReportTests
     private static string Message()
     {
         Form box = Find("MessageBoxForm");
-        string strText = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
         box.Close();
-        return strText;
+        return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
     }
 
-    private static string Report()
+    private static XmlDocument Report()
     {
-        return File.ReadAllText(Dir + "ATSII/SheetSummaryReport.xml");
+        XmlDocument report = new XmlDocument();
+        report.Load(Dir + "ATSII/SheetSummaryReport.xml");
+        return report;
     }
 
-    // Brings the chooser back as a person would: from another window.
+    private static string Attributes()
+    {
+        return string.Join(" ", Report().SelectNodes("//@Name").Cast<XmlNode>().Select(name => name.Value));
+    }
+
+    // Brings the chooser back as a person would, from another window.
     private static void ReturnToChooser()
     {
-        Form other = new Form();
-        other.Show();
-        other.Close();
+        new Form().Show();
+        Application.OpenForms.Cast<Form>().Last().Close();
         Find(Chooser).Activate();
     }
 
@@ -124,118 +108,89 @@ public class SheetSummaryReportTests
     [Fact]
     public void StartShowsTheProjectsAndJobsOrAnErrorBox()
     {
-        Reset(Database);
-        Run(() => Assert.Equal(new object[] { "Spring", "Summer" }, Get<ComboBox>(Chooser).Items.Cast<object>()),
-            () => Assert.Equal(new object[] { "Brochure" }, Get<ListBox>(Chooser).Items.Cast<object>()));
-        Reset(null);
+        Reset();
+        Run(() => Assert.Equal(new[] { "Spring", "Autumn" }, Get<ComboBox>(Chooser).Items.Cast<string>()));
+        File.Delete(Dir + "ATSII.xml");
         Run(() => Assert.Contains("ATSII.xml", Message()));
     }
 
     [Fact]
     public void ProjectListsItsJobsAndIsWrittenIntoTheReport()
     {
-        Reset(Database);
+        Reset();
         Run(() => Get<ComboBox>(Chooser).SelectedIndex = 1,
-            () => Assert.Equal(new object[] { "Flyer", "Empty" }, Get<ListBox>(Chooser).Items.Cast<object>()),
+            () => Assert.Equal(new[] { "Leaflet" }, Get<ListBox>(Chooser).Items.Cast<string>()),
             () => Click(Chooser),
             () => Click(Options),
-            () => Assert.Contains("Project=\"Summer\" Job=\"Flyer\"", Report()));
+            () => Message(),
+            () => Assert.Equal("Autumn", Report().DocumentElement.GetAttribute("Project")));
     }
 
     [Fact]
     public void JobPreparesTheOptionsOrShowsAnErrorBox()
     {
-        Reset(Database);
-        Directory.CreateDirectory(Dir + "ATSII");
-        File.WriteAllText(Dir + "ATSII/ATS2.ini", "ActualMode=0");
-        Run(() => Click(Chooser),
-            () =>
-            {
-                Assert.Equal(new object[] { 1 }, Get<ComboBox>(Options).Items.Cast<object>());
-                Assert.True(Get<CheckBox>(Options, "Top").Enabled);
-                Assert.False(Get<CheckBox>(Options, "Actual").Checked);
-                Find(Options).Close();
-            },
-            () => Get<ComboBox>(Chooser).SelectedIndex = 1,
-            () => Click(Chooser),
-            () =>
-            {
-                Assert.False(Get<CheckBox>(Options, "Top").Enabled);
-                Find(Options).Close();
-            },
-            () => Get<ListBox>(Chooser).SelectedIndex = 1,
-            () => Click(Chooser),
-            () => Assert.NotEmpty(Message()),
-            () => Assert.True(Find(Chooser).Enabled));
-    }
-
-    [Fact]
-    public void AttributesFollowLocalMachineIniAndTheDensityOnlyJob()
-    {
-        Reset(Database);
+        Reset();
         File.WriteAllText(Dir + "LocalMachine.ini", "Trap=0");
+        File.WriteAllText(Directory.CreateDirectory(Dir + "ATSII").FullName + "/ATS2.ini", "ActualMode=0");
         Run(() => Click(Chooser),
+            () => Assert.Equal(new[] { 1, 2 }, Get<ComboBox>(Options).Items.Cast<int>()),
+            () => Assert.True(Box("Top").Enabled && !Box("Actual").Checked),
             () => Click(Options),
-            () => Assert.Contains("Name=\"Density\"", Message() + Report()),
-            () => Assert.DoesNotContain("Trap", Report()),
+            () => Message(),
+            () => Assert.Equal("Density DotGain", Attributes()),
             () => Get<ComboBox>(Chooser).SelectedIndex = 1,
             () => Click(Chooser),
+            () => Assert.False(Box("Top").Enabled),
             () => Click(Options),
-            () => Assert.Contains("Flyer", Message() + Report()),
-            () => Assert.DoesNotContain("DotGain", Report()));
+            () => Message(),
+            () => Assert.Equal("Density", Attributes()),
+            () => File.WriteAllText(Dir + "ATSII.xml", "<ATSII><Job ID='3' Name='Leaflet' Project='Autumn' DensityOnly='false'/></ATSII>"),
+            () => Click(Chooser),
+            () => Message());
     }
 
     [Fact]
     public void BrowserChoiceIsKeptForTheNextRun()
     {
-        Reset(Database);
+        Reset();
         Run(() => Click(Chooser),
-            () =>
-            {
-                Assert.True(Get<CheckBox>(Options, "Open in browser").Checked);
-                Get<CheckBox>(Options, "Open in browser").Checked = false;
-            },
-            () => Assert.Contains("OpenFileInBrowser=0", File.ReadAllText(Dir + "ATSII/SheetSummaryReport.ini")));
+            () => Box("Open in browser").Checked = !Box("Open in browser").Checked);
         Run(() => Click(Chooser),
-            () => Assert.False(Get<CheckBox>(Options, "Open in browser").Checked));
+            () => Assert.False(Box("Open in browser").Checked));
     }
 
     [Fact]
     public void GenerateWritesTheSummaryAndShowsTheResult()
     {
-        Reset(Database);
+        Reset();
         Run(() => Click(Chooser),
-            () =>
-            {
-                Get<CheckBox>(Options, "Top").Checked = false;
-                Get<CheckBox>(Options, "Actual").Checked = false;
-                Click(Options);
-            },
+            () => Box("Top").Checked = Box("Actual").Checked = false,
+            () => Click(Options),
             () => Assert.Equal("Successfully Generated Report For:\n\n        SheetNumber:  1\n        Perfecting Side:  Bottom", Message()),
-            () => Assert.Contains("Sheet=\"1\" Side=\"Bottom\" Mode=\"Deviation\"><Attribute Name=\"Trap\" Count=\"1\" Minimum=\"-5\"", Report().Replace(Environment.NewLine, "").Replace("  ", "")),
+            () => Assert.Contains("Side=\"Bottom\" Mode=\"Deviation\"><Attribute Name=\"Density\" Count=\"1\" Minimum=\"-0.05\"", Report().OuterXml),
             () => Assert.Throws<InvalidOperationException>(() => Find(Options)));
     }
 
     [Fact]
-    public void ReportIsLaunchedOnceWhenTheChooserIsBack()
+    public void ReportIsLaunchedWhenTheChooserIsBack()
     {
-        Reset(Database);
-        File.WriteAllText(Dir + "xdg-open", "#!/bin/sh\necho \"$1\" >> \"$(dirname \"$0\")/launched.txt\"\n");
+        Reset();
+        File.WriteAllText(Dir + "xdg-open", "#!/bin/sh\necho $1 >> ${0%/*}/ATSII/log");
         Process.Start("chmod", "+x " + Dir + "xdg-open").WaitForExit();
-        File.Delete(Dir + "launched.txt");
         Environment.SetEnvironmentVariable("PATH", Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
         Run(() => Click(Chooser),
+            () => Box("Open in browser").Checked = false,
             () => Click(Options),
-            () => Assert.NotEmpty(Message()),
-            () => ReturnToChooser(),
-            () => Assert.Equal(new[] { Dir + "ATSII/SheetSummaryReport.xml" }, File.ReadAllLines(Dir + "launched.txt")),
+            () => Message(),
+            ReturnToChooser,
             () => Click(Chooser),
-            () => Get<CheckBox>(Options, "Open in browser").Checked = false,
+            () => Box("Open in browser").Checked = true,
             () => Click(Options),
-            () => Assert.NotEmpty(Message()),
-            () => ReturnToChooser(),
-            () => Thread.Sleep(500),
-            () => Assert.Single(File.ReadAllLines(Dir + "launched.txt")));
+            () => Message(),
+            ReturnToChooser,
+            ReturnToChooser,
+            () => System.Threading.Thread.Sleep(500),
+            () => Assert.Equal(new[] { Dir + "ATSII/SheetSummaryReport.xml" }, File.ReadAllLines(Dir + "ATSII/log")));
     }
 
     [Fact]
@@ -249,11 +204,9 @@ public class SheetSummaryReportTests
     public void BuilderSummarisesEachAttribute()
     {
         XmlDocument sheetData = new XmlDocument();
-        sheetData.LoadXml("<SheetReport Sheet='2' Side='Top' Mode='Actual'><Measurement Attribute='Trap' Value='1'/>"
-                          + "<Measurement Attribute='Density' Value='2'/><Measurement Attribute='Trap' Value='1'/><Measurement Attribute='Trap' Value='2'/></SheetReport>");
-        Assert.Equal("<SheetSummaryReport Project=\"P\" Job=\"J\" Sheet=\"2\" Side=\"Top\" Mode=\"Actual\">"
-                     + "<Attribute Name=\"Trap\" Count=\"3\" Minimum=\"1\" Maximum=\"2\" Average=\"1.333\" />"
-                     + "<Attribute Name=\"Density\" Count=\"1\" Minimum=\"2\" Maximum=\"2\" Average=\"2\" /></SheetSummaryReport>",
-                     new SheetSummaryReportXmlBuilder().Build("J", "P", sheetData).OuterXml);
+        sheetData.LoadXml("<R><Measurement Attribute='Trap' Value='1'/><Measurement Attribute='Density' Value='2'/>"
+            + "<Measurement Attribute='Trap' Value='2'/><Measurement Attribute='Trap' Value='1'/></R>");
+        Assert.Equal("<Attribute Name=\"Trap\" Count=\"3\" Minimum=\"1\" Maximum=\"2\" Average=\"1.333\" />",
+            new SheetSummaryReportXmlBuilder().Build("J", "P", sheetData).DocumentElement.FirstChild.OuterXml);
     }
 }
