@@ -30,7 +30,6 @@ namespace ATSIICore.UI
             MessageBox.Show(strMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        // The controls one under the other, the first on top.
         internal static void Lay(Form form, params Control[] controls)
         {
             foreach (Control control in controls)

@@ -225,8 +225,8 @@ namespace ATSIICore.Report.Data
             root.SetAttribute("Sheet", XmlConvert.ToString(nSheet));
             root.SetAttribute("Side", m_resourceBundle.GetString(bIsFront ? "Top" : "Bottom"));
             root.SetAttribute("Mode", m_resourceBundle.GetString(bActualMode ? "Actual" : "Deviation"));
-            foreach (XmlElement stored in m_database.SelectNodes("/ATSII/Job[@ID=" + nJobID + "]/Sheet[@Number=" + nSheet
-                + "]/Measurement[@Front='" + XmlConvert.ToString(bIsFront) + "']"))
+            foreach (XmlElement stored in m_database.SelectNodes(string.Format("/ATSII/Job[@ID={0}]/Sheet[@Number={1}]/Measurement[@Front='{2}']",
+                nJobID, nSheet, XmlConvert.ToString(bIsFront))))
             {
                 if (setAttributes.Contains(Enum.Parse(typeof(EAttributeType), stored.GetAttribute("Attribute"))))
                 {

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,7 +17,7 @@ public class SheetSummaryReportTests
     private static readonly string Dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/");
     private const string Chooser = "FrmJobChooserView", Options = "FrmSheetReportOptions";
 
-    private static void Reset()
+    public SheetSummaryReportTests()
     {
         Directory.CreateDirectory(Dir + "ATSII").Delete(true);
         File.Delete(Dir + "LocalMachine.ini");
@@ -91,11 +90,15 @@ public class SheetSummaryReportTests
         return string.Join(" ", Report().SelectNodes("//@Name").Cast<XmlNode>().Select(name => name.Value));
     }
 
-    // Brings the chooser back as a person would, from another window.
-    private static void ReturnToChooser()
+    // Another window, then back to the chooser, as a person would.
+    private static void Away()
     {
         new Form().Show();
-        Application.OpenForms.Cast<Form>().Last().Close();
+    }
+
+    private static void Back()
+    {
+        Find("Form").Close();
         Find(Chooser).Activate();
     }
 
@@ -108,7 +111,6 @@ public class SheetSummaryReportTests
     [Fact]
     public void StartShowsTheProjectsAndJobsOrAnErrorBox()
     {
-        Reset();
         Run(() => Assert.Equal(new[] { "Spring", "Autumn" }, Get<ComboBox>(Chooser).Items.Cast<string>()));
         File.Delete(Dir + "ATSII.xml");
         Run(() => Assert.Contains("ATSII.xml", Message()));
@@ -117,19 +119,18 @@ public class SheetSummaryReportTests
     [Fact]
     public void ProjectListsItsJobsAndIsWrittenIntoTheReport()
     {
-        Reset();
         Run(() => Get<ComboBox>(Chooser).SelectedIndex = 1,
             () => Assert.Equal(new[] { "Leaflet" }, Get<ListBox>(Chooser).Items.Cast<string>()),
             () => Click(Chooser),
             () => Click(Options),
             () => Message(),
-            () => Assert.Equal("Autumn", Report().DocumentElement.GetAttribute("Project")));
+            () => Assert.Contains("Project=\"Autumn\" Job=\"Leaflet\" Sheet=\"1\" Side=\"Top\" Mode=\"Actual\"><Attribute Name=\"Density\" Count=\"1\" Minimum=\"1.50\"",
+                Report().OuterXml));
     }
 
     [Fact]
     public void JobPreparesTheOptionsOrShowsAnErrorBox()
     {
-        Reset();
         File.WriteAllText(Dir + "LocalMachine.ini", "Trap=0");
         File.WriteAllText(Directory.CreateDirectory(Dir + "ATSII").FullName + "/ATS2.ini", "ActualMode=0");
         Run(() => Click(Chooser),
@@ -152,7 +153,6 @@ public class SheetSummaryReportTests
     [Fact]
     public void BrowserChoiceIsKeptForTheNextRun()
     {
-        Reset();
         Run(() => Click(Chooser),
             () => Box("Open in browser").Checked = !Box("Open in browser").Checked);
         Run(() => Click(Chooser),
@@ -162,7 +162,6 @@ public class SheetSummaryReportTests
     [Fact]
     public void GenerateWritesTheSummaryAndShowsTheResult()
     {
-        Reset();
         Run(() => Click(Chooser),
             () => Box("Top").Checked = Box("Actual").Checked = false,
             () => Click(Options),
@@ -174,21 +173,23 @@ public class SheetSummaryReportTests
     [Fact]
     public void ReportIsLaunchedWhenTheChooserIsBack()
     {
-        Reset();
         File.WriteAllText(Dir + "xdg-open", "#!/bin/sh\necho $1 >> ${0%/*}/ATSII/log");
-        Process.Start("chmod", "+x " + Dir + "xdg-open").WaitForExit();
+        System.Diagnostics.Process.Start("chmod", "+x " + Dir + "xdg-open").WaitForExit();
         Environment.SetEnvironmentVariable("PATH", Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
         Run(() => Click(Chooser),
             () => Box("Open in browser").Checked = false,
             () => Click(Options),
             () => Message(),
-            ReturnToChooser,
+            Away,
+            Back,
             () => Click(Chooser),
             () => Box("Open in browser").Checked = true,
             () => Click(Options),
             () => Message(),
-            ReturnToChooser,
-            ReturnToChooser,
+            Away,
+            Back,
+            Away,
+            Back,
             () => System.Threading.Thread.Sleep(500),
             () => Assert.Equal(new[] { Dir + "ATSII/SheetSummaryReport.xml" }, File.ReadAllLines(Dir + "ATSII/log")));
     }
