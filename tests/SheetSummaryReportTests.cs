@@ -50,9 +50,12 @@ public class SheetSummaryReportTests
         Assert.True(nStep == steps.Length, lastError + "");
     }
 
+    // The form on top, which must be of this type.
     private static Form Find(string strType)
     {
-        return Application.OpenForms.Cast<Form>().Last(form => form.Visible && form.GetType().Name == strType);
+        Form form = Application.OpenForms.Cast<Form>().Last(open => open.Visible);
+        Assert.Equal(strType, form.GetType().Name);
+        return form;
     }
 
     private static T Get<T>(string strForm, string strText = null) where T : Control
@@ -98,7 +101,7 @@ public class SheetSummaryReportTests
 
     private static void Back()
     {
-        Find("Form").Close();
+        Find("Form").Dispose();
         Find(Chooser).Activate();
     }
 
@@ -167,7 +170,7 @@ public class SheetSummaryReportTests
             () => Click(Options),
             () => Assert.Equal("Successfully Generated Report For:\n\n        SheetNumber:  1\n        Perfecting Side:  Bottom", Message()),
             () => Assert.Contains("Side=\"Bottom\" Mode=\"Deviation\"><Attribute Name=\"Density\" Count=\"1\" Minimum=\"-0.05\"", Report().OuterXml),
-            () => Assert.Throws<InvalidOperationException>(() => Find(Options)));
+            () => Find(Chooser));
     }
 
     [Fact]
