@@ -67,16 +67,18 @@ namespace ATSIICore.UI
     public class FrmJobChooserView : Form
     {
         public event Action<string> ProjectSelected;
+        public event Action<string> JobSelected;
 
         internal readonly ComboBox m_cboProjects = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         internal readonly ListBox m_lstJobs = new ListBox();
-        internal readonly Button m_btnOk = new Button { Text = "OK" };
 
         public FrmJobChooserView()
         {
             Text = "Choose a Job";
+            Button btnOk = new Button { Text = "OK" };
             m_cboProjects.SelectedIndexChanged += delegate { ProjectSelected((string)m_cboProjects.SelectedItem); };
-            Shower.Lay(this, m_cboProjects, m_lstJobs, m_btnOk);
+            btnOk.Click += delegate { JobSelected((string)m_lstJobs.SelectedItem); };
+            Shower.Lay(this, m_cboProjects, m_lstJobs, btnOk);
         }
     }
 
@@ -98,9 +100,8 @@ namespace ATSIICore.UI
                 view.m_lstJobs.Items.AddRange(model.JobList.GetJobNames(strProject));
                 view.m_lstJobs.SelectedIndex = 0;
             };
-            view.m_btnOk.Click += delegate
+            view.JobSelected += delegate(string strJob)
             {
-                string strJob = (string)view.m_lstJobs.SelectedItem;
                 model.JobID = model.JobList.GetJobID((string)view.m_cboProjects.SelectedItem, strJob);
                 eJobSelectedDelegate(strJob);
             };

@@ -287,7 +287,7 @@ namespace ATSIICore.Report
             DisplayPopUp();
         }
 
-        // A report generated since the last launch is opened once, by xdg-open: Mono opens no document itself.
+        // Opens the last report once; xdg-open, as Mono opens no document itself.
         protected void LaunchReport()
         {
             if (m_strReportFilename != null && GetOpenFileInBrowserFromIniFile())

@@ -141,7 +141,6 @@ namespace AlraLio.UI
 
 namespace AlraLio.Utility.Reporting
 {
-    // The renderer's stand-in: it renders nothing, the XML file is the report.
     public class ReportGenerator
     {
         public ReportGenerator(string strName)

@@ -50,7 +50,7 @@ public class SheetSummaryReportTests
         Assert.True(nStep == steps.Length, lastError + "");
     }
 
-    // The form on top, which must be of this type.
+    // The form on top, of this type.
     private static Form Find(string strType)
     {
         Form form = Application.OpenForms.Cast<Form>().Last(open => open.Visible);
@@ -77,7 +77,7 @@ public class SheetSummaryReportTests
     private static string Message()
     {
         Form box = Find("MessageBoxForm");
-        box.Close();
+        box.BeginInvoke((Action)box.Close);
         return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
     }
 
@@ -93,7 +93,7 @@ public class SheetSummaryReportTests
         return string.Join(" ", Report().SelectNodes("//@Name").Cast<XmlNode>().Select(name => name.Value));
     }
 
-    // Another window, then back to the chooser, as a person would.
+    // Away to another window and back, as a person would.
     private static void Away()
     {
         new Form().Show();
