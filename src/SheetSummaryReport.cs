@@ -26,8 +26,6 @@ using AlraLio.Utility.IniFile;
 
 using Microsoft.Win32;
 
-using ATSIICore.Report;
-
 namespace SheetSummaryReport
 {
     /// <summary>
