@@ -210,9 +210,9 @@ namespace SheetSummaryReport
             }
         }
 
-        private void OnProjectSelected(String strJobName)
+        private void OnProjectSelected(String strProjectName)
         {
-            m_model.ProjectNameSelected = strJobName;
+            m_model.ProjectNameSelected = strProjectName;
         }
 
         /// <summary>
